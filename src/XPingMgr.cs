@@ -60,6 +60,10 @@ namespace WCM
             catch (Exception e)
             {
             }
+            finally
+            {
+                pingSender.Dispose();
+            }
            
             
         }
@@ -72,17 +76,17 @@ namespace WCM
 
             // Load doc using evaluated path
             xmlDoc.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile); //path to exe's config file
-            // Item(1) is taken to be the configuration element, which assumes the XML declaration
-            // is the first child node.
-            foreach (XmlNode node in xmlDoc.ChildNodes.Item(1))
+            foreach (XmlNode node in xmlDoc.DocumentElement)
             {
                 if (node.LocalName == "appSettings")
                 {
                     foreach (XmlNode childnode in node.ChildNodes)
                     {
                         // Attributes are matched by position: the first is taken as the key and
-                        // the second as the value.
-                        if (childnode.Attributes[0].Value == "address")
+                        // the second as the value. The key is matched in any case, as
+                        // ConfigurationManager reads it; a comment or <clear /> is skipped.
+                        if (childnode.Attributes != null && childnode.Attributes.Count > 1
+                            && string.Equals(childnode.Attributes[0].Value, "address", StringComparison.OrdinalIgnoreCase))
                         {
                             childnode.Attributes[1].Value =Address.Url;
                         } 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Xml;
@@ -73,6 +74,27 @@ namespace WCM.Tests
             {
                 XPingMgr.Address.Url = old;
                 XPingMgr.SaveSettings();
+            }
+        }
+
+        [Fact]
+        public void SaveMatchesCapitalisedKeyPastCommentAndClear()
+        {
+            string old = XPingMgr.Address.Url;
+            string path = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            string original = File.ReadAllText(path);
+            File.WriteAllText(path, "<?xml version=\"1.0\"?><configuration><appSettings><!-- host --><clear />"
+                + "<add key=\"Address\" value=\"127.0.0.1\" /></appSettings></configuration>");
+            XPingMgr.Address.Url = "localhost";
+            try
+            {
+                XPingMgr.SaveSettings();
+                Assert.Equal("localhost", savedValue("Address"));
+            }
+            finally
+            {
+                XPingMgr.Address.Url = old;
+                File.WriteAllText(path, original);
             }
         }
 
