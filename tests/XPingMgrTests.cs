@@ -80,6 +80,7 @@ namespace WCM.Tests
         [Fact]
         public void SaveMatchesCapitalisedKeyPastCommentAndClear()
         {
+            // Read first, so the settings load from the real file.
             string old = XPingMgr.Address.Url;
             string path = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
             string original = File.ReadAllText(path);
