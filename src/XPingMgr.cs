@@ -37,9 +37,6 @@ namespace WCM
 
             Ping pingSender = new Ping();
        
-            // Address of Web Page
-            string[] arrPings = { Address.Url };
- 
             // Create a buffer of 32 bytes of data to be transmitted.
             PingOptions options = new PingOptions();
             options.DontFragment = true;
@@ -50,7 +47,7 @@ namespace WCM
             {
                 // The timeout is in milliseconds, so a reply slower than 120 ms counts as a
                 // failure.
-                PingReply reply = pingSender.Send(arrPings[0], timeout, buffer, options);
+                PingReply reply = pingSender.Send(Address.Url, timeout, buffer, options);
                  
                 String strStatus = reply.Status.ToString();
 
